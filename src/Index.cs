@@ -409,7 +409,7 @@ namespace Mutator.Pages
         {
             Commanders.Clear();
             CurrentMutators.Clear();  
-            CurrentStatus = Status.ChoosingMap;
+            ChooseMap();
         }
     }
 }
