@@ -41,7 +41,7 @@ namespace Mutator.Tests
 
         private Pages.Index Page => cut.Instance;
 
-        private void Click(string selector, int nth = 0) => cut.FindAll(selector)[nth].Click();
+        private void Click(string selector, int nth) => cut.FindAll(selector)[nth].Click();
 
         private void ClickText(string text) => cut.FindAll("button").First(b => b.TextContent == text).Click();
 
