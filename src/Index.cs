@@ -113,12 +113,12 @@ namespace Mutator.Pages
                     builder.AddMarkupContent(20, "\r\n            ");
                     builder.OpenComponent<Mutators>(21);
                     builder.AddAttribute(22, "Names", this.Names);
-                    builder.AddAttribute(23, "MutatorIndex", (IEnumerable<int>)CurrentMutators);
+                    builder.AddAttribute(23, "MutatorIndex", CurrentMutators);
                     builder.CloseComponent();
                     builder.AddMarkupContent(24, "\r\n            ");
                     builder.OpenComponent<Commander>(25);
                     builder.AddAttribute(26, "Names", this.Names);
-                    builder.AddAttribute(27, "CommanderIndex", (IEnumerable<int>)Commanders);
+                    builder.AddAttribute(27, "CommanderIndex", Commanders);
                     builder.CloseComponent();
                     if (LastWin)
                     {
@@ -174,7 +174,7 @@ namespace Mutator.Pages
                     builder.AddMarkupContent(61, "\r\n            ");
                     builder.OpenComponent<Mutators>(62);
                     builder.AddAttribute(63, "Names", this.Names);
-                    builder.AddAttribute(64, "MutatorIndex", (IEnumerable<int>)CurrentMutators);
+                    builder.AddAttribute(64, "MutatorIndex", CurrentMutators);
                     builder.CloseComponent();
                     if (ChoosingTwo)
                     {
@@ -220,12 +220,12 @@ namespace Mutator.Pages
                     builder.AddMarkupContent(91, "\r\n            ");
                     builder.OpenComponent<Mutators>(92);
                     builder.AddAttribute(93, "Names", this.Names);
-                    builder.AddAttribute(94, "MutatorIndex", (IEnumerable<int>)CurrentMutators);
+                    builder.AddAttribute(94, "MutatorIndex", CurrentMutators);
                     builder.CloseComponent();
                     builder.AddMarkupContent(95, "\r\n            ");
                     builder.OpenComponent<Commander>(96);
                     builder.AddAttribute(97, "Names", this.Names);
-                    builder.AddAttribute(98, "CommanderIndex", (IEnumerable<int>)Commanders);
+                    builder.AddAttribute(98, "CommanderIndex", Commanders);
                     builder.CloseComponent();
                     builder.AddMarkupContent(99, "<p>从四个指挥官中选择一个你<strong>想要</strong>的。</p>");
                     builder.OpenElement(100, "div");
@@ -271,12 +271,12 @@ namespace Mutator.Pages
                     builder.AddMarkupContent(130, "\r\n            ");
                     builder.OpenComponent<Mutators>(131);
                     builder.AddAttribute(132, "Names", this.Names);
-                    builder.AddAttribute(133, "MutatorIndex", (IEnumerable<int>)CurrentMutators);
+                    builder.AddAttribute(133, "MutatorIndex", CurrentMutators);
                     builder.CloseComponent();
                     builder.AddMarkupContent(134, "\r\n            ");
                     builder.OpenComponent<Commander>(135);
                     builder.AddAttribute(136, "Names", this.Names);
-                    builder.AddAttribute(137, "CommanderIndex", (IEnumerable<int>)Commanders);
+                    builder.AddAttribute(137, "CommanderIndex", Commanders);
                     builder.CloseComponent();
                     builder.AddMarkupContent(138, "\r\n            ");
                     builder.AddMarkupContent(139, "<h4>GL,HF! 干死埃蒙！</h4>\r\n            ");
