@@ -302,7 +302,7 @@ namespace Mutator.Pages
         public async Task Start()
         {
             Names = await Http.GetFromJsonAsync<Names>("/names.json");
-            System.Console.WriteLine(Names?.MapDescription?.Length);
+            Console.WriteLine(Names?.MapDescription?.Length);
             IsStarted = true;
             ChooseMap();
         }
